@@ -368,7 +368,7 @@ public static partial class NativeVnc
         public static extern void SetResolutionQualityMode(IntPtr context, uint resolutionQuality);
 
         [DllImport(LibName, EntryPoint = "freevnc_set_security_type", CallingConvention = CallingConvention.Cdecl)]
-        public static extern void SetAuthenticationType(IntPtr context, VncAuthenticationType securityType);
+        public static extern void SetAuthenticationType(IntPtr context, AuthType securityType);
 
         [DllImport(LibName, EntryPoint = "freevnc_set_session_visibility", CallingConvention = CallingConvention.Cdecl)]
         public static extern void SetSessionVisibility(IntPtr context, [MarshalAs(UnmanagedType.U1)] bool visibility, IntPtr message);

@@ -30,6 +30,44 @@ public static partial class NativeVnc
         CapsLock = VMW_LED_STATE_FLAG_CAPS_LOCK,
     }
 
+    /// <summary>
+    /// The encoding asked for first. None leaves the native default list.
+    /// </summary>
+    public enum VncEncoding
+    {
+        None = 0,
+        Raw,
+        CopyRect,
+        RRE,
+        CoRRE,
+        Hextile,
+        Zlib,
+        Tight,
+        ZlibHex,
+        Ultra,
+        TRLE,
+        ZRLE,
+        ZYWRLE,
+    }
+
+    /// <summary>
+    /// The size of a pixel in the display buffer: 4 bytes at the default level, 3 bytes at level 3.
+    /// </summary>
+    public enum VncColorLevel
+    {
+        Depth32 = 0,
+        Depth24 = 3,
+    }
+
+    /// <summary>
+    /// Control sends keys, pointer and clipboard; Observe only views.
+    /// </summary>
+    public enum VncConnectionMode
+    {
+        Control = 0,
+        Observe = 1,
+    }
+
     public static uint GetVkFromAppleKeycode(uint keycode) => Ffi.GetVkFromAppleKeycode(keycode);
 
     public static uint GetVkFromEvdevKeycode(uint keycode) => Ffi.GetVkFromEvdevKeycode(keycode);
@@ -302,7 +340,7 @@ public static partial class NativeVnc
     /// </summary>
     public static void SetResolutionQualityMode(IntPtr context, uint resolutionQuality) => Ffi.SetResolutionQualityMode(context, resolutionQuality);
 
-    public static void SetAuthenticationType(IntPtr context, VncAuthenticationType securityType) => Ffi.SetAuthenticationType(context, securityType);
+    public static void SetAuthenticationType(IntPtr context, AuthType securityType) => Ffi.SetAuthenticationType(context, securityType);
 
     public static void SetMvsDisableSimd(IntPtr context, bool disable) => Ffi.SetMvsDisableSimd(context, disable);
 

@@ -87,6 +87,22 @@ public static partial class NativeVnc
     [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
     internal delegate int UltraFileTransferFileHeader(IntPtr vnc, IntPtr path, UInt64 size, SYSTEMTIME modifiedTime);
 
+    /// <summary>
+    /// The Win32 SYSTEMTIME: eight 16-bit fields in this order.
+    /// </summary>
+    [StructLayout(LayoutKind.Sequential)]
+    internal struct SYSTEMTIME
+    {
+        internal ushort wYear;
+        internal ushort wMonth;
+        internal ushort wDayOfWeek;
+        internal ushort wDay;
+        internal ushort wHour;
+        internal ushort wMinute;
+        internal ushort wSecond;
+        internal ushort wMilliseconds;
+    }
+
     [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
     internal delegate int UltraFileTransferPermission(IntPtr vnc, [MarshalAs(UnmanagedType.U1)] bool success);
 

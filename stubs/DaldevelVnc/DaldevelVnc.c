@@ -1,0 +1,323 @@
+/*
+ * Stand-in for the native DaldevelVnc library (DaldevelVnc.dylib), which is not to be had.
+ * Written from its callers in src/ (the Ffi declarations and the comments beside them). The real
+ * work is handed on to Debian's libvncclient (RFB) and winpr (key-code tables, WLog). The exports
+ * marked "plain stand-in" keep what they are given and answer as a library built without that
+ * extension would; they write nothing on the wire.
+ */
+#include <stdbool.h>
+#include <stdint.h>
+#include <stdlib.h>
+#include <string.h>
+
+#include <rfb/rfbclient.h>
+#include <winpr/input.h>
+#include <winpr/wlog.h>
+
+#define EXPORT __attribute__((visibility("default")))
+
+/* freevnc_get_last_error */
+enum
+{
+    VNC_ERROR_NONE = 0,
+    VNC_ERROR_NOT_REACHED = 1,
+    VNC_ERROR_AUTHENTICATION = 2,
+    VNC_ERROR_CANCELLED = 3,
+    VNC_ERROR_CONNECTION_LOST = 4,
+};
+
+/* Callbacks that only the plain stand-ins keep. */
+enum
+{
+    KEPT_DISPLAY_INFO,
+    KEPT_VERIFY_CERTIFICATE,
+    KEPT_VERIFY_CERTIFICATE_EX,
+    KEPT_VERIFY_RSA_KEY,
+    KEPT_QEMU_AUDIO_BEGIN,
+    KEPT_QEMU_AUDIO_END,
+    KEPT_QEMU_AUDIO_DATA,
+    KEPT_QEMU_LED_STATE,
+    KEPT_QEMU_POINTER_MOTION_MODE,
+    KEPT_ARD_NEW_CURSOR_IMAGE,
+    KEPT_ARD_SET_CURSOR_IMAGE,
+    KEPT_VMRC_NEW_CURSOR_IMAGE,
+    KEPT_VMRC_NEW_CURSOR_STATE,
+    KEPT_VMRC_SERVER_CAPS,
+    KEPT_VMRC_SERVER_LED_STATE,
+    KEPT_DRAC_KEY2_REQUEST,
+    KEPT_DRAC_SESSION_IS_SHARED,
+    KEPT_DRAC_SHARING_REQUEST,
+    KEPT_DRAC_SHARING_REQUEST_APPROVED,
+    KEPT_DRAC_CHAT_MESSAGE,
+    KEPT_DRAC_CLIENT_JOIN,
+    KEPT_DRAC_CLIENT_EXIT,
+    KEPT_DRAC_CLIENT_LIST,
+    KEPT_COUNT,
+};
+
+typedef struct vnc_context vnc_context;
+
+struct vnc_context
+{
+    char* host;
+    int port;
+    char* username;
+    char* password;
+    char* proxy;
+    char* pcb;
+    uint32_t security_type;
+    int encoding;
+    uint32_t quality;
+    int color_level;
+    int connection_mode;
+    bool invert;
+    bool extended_desktop_sizing;
+    bool qemu_extended_key_event;
+    int last_error;
+
+    uint32_t (*on_authenticate)(vnc_context* ctx);
+    void (*on_region_updated)(vnc_context* ctx, int x, int y, int width, int height);
+    void (*on_server_clipboard)(vnc_context* ctx, const char* text, int length);
+    void (*on_server_cut_text)(vnc_context* ctx, const char* text, int length);
+    void (*on_display_change)(vnc_context* ctx, int* rect);
+    void (*on_display_change_ex)(vnc_context* ctx, int* rect, uint32_t reason, uint32_t status);
+    void (*on_cursor)(vnc_context* ctx, uint8_t* source, uint8_t* mask, int xhot, int yhot, int width, int height);
+
+    /* Kept by the plain stand-ins, never used. */
+    void* kept[KEPT_COUNT];
+    bool vmrc;
+    bool qemu_audio;
+    bool qemu_led_state;
+    bool qemu_pointer_motion_change;
+    bool mvs_disable_simd;
+    bool session_visibility;
+    char* session_message;
+    char* dsm_plugin;
+    uint32_t ard_display;
+    uint32_t resolution_quality;
+    uint32_t session_select_request_type;
+};
+
+static void replace_copy(char** field, const char* value)
+{
+    free(*field);
+    *field = value ? strdup(value) : NULL;
+}
+
+/* Context and settings */
+
+EXPORT vnc_context* freevnc_context_new(const char* host, int port, const char* username, const char* password)
+{
+    vnc_context* ctx = calloc(1, sizeof(vnc_context));
+    if (!ctx)
+        return NULL;
+    replace_copy(&ctx->host, host);
+    ctx->port = port;
+    replace_copy(&ctx->username, username);
+    replace_copy(&ctx->password, password);
+    ctx->resolution_quality = UINT32_MAX;
+    return ctx;
+}
+
+EXPORT void freevnc_set_username(vnc_context* ctx, const char* username) { replace_copy(&ctx->username, username); }
+EXPORT void freevnc_set_password(vnc_context* ctx, const char* password) { replace_copy(&ctx->password, password); }
+EXPORT void freevnc_set_security_type(vnc_context* ctx, uint32_t type) { ctx->security_type = type; }
+EXPORT void freevnc_set_proxy_hostname(vnc_context* ctx, const char* host) { replace_copy(&ctx->proxy, host); }
+EXPORT void freevnc_client_set_pcb(vnc_context* ctx, const char* pcb) { replace_copy(&ctx->pcb, pcb); }
+EXPORT void freevnc_set_preferred_encoding(vnc_context* ctx, int encoding) { ctx->encoding = encoding; }
+EXPORT void freevnc_set_quality_mode(vnc_context* ctx, uint32_t quality) { ctx->quality = quality; }
+EXPORT void freevnc_set_color_level(vnc_context* ctx, int level) { ctx->color_level = level; }
+EXPORT void freevnc_set_connection_mode(vnc_context* ctx, int mode) { ctx->connection_mode = mode; }
+EXPORT void freevnc_invert_color(vnc_context* ctx, bool invert) { ctx->invert = invert; }
+EXPORT void freevnc_set_enable_extended_desktop_sizing(vnc_context* ctx, bool enable) { ctx->extended_desktop_sizing = enable; }
+EXPORT void freevnc_set_enable_qemu_extended_key_event(vnc_context* ctx, bool enable) { ctx->qemu_extended_key_event = enable; }
+
+EXPORT void freevnc_set_on_authenticate(vnc_context* ctx, uint32_t (*fn)(vnc_context*)) { ctx->on_authenticate = fn; }
+EXPORT void freevnc_set_on_region_updated(vnc_context* ctx, void (*fn)(vnc_context*, int, int, int, int)) { ctx->on_region_updated = fn; }
+EXPORT void freevnc_set_on_server_clipboard(vnc_context* ctx, void (*fn)(vnc_context*, const char*, int)) { ctx->on_server_clipboard = fn; }
+EXPORT void freevnc_set_on_server_cut_text(vnc_context* ctx, void (*fn)(vnc_context*, const char*, int)) { ctx->on_server_cut_text = fn; }
+EXPORT void freevnc_set_on_display_change(vnc_context* ctx, void (*fn)(vnc_context*, int*)) { ctx->on_display_change = fn; }
+EXPORT void freevnc_set_on_display_change_ex(vnc_context* ctx, void (*fn)(vnc_context*, int*, uint32_t, uint32_t)) { ctx->on_display_change_ex = fn; }
+EXPORT void freevnc_set_on_cursor_image_changed(vnc_context* ctx, void (*fn)(vnc_context*, uint8_t*, uint8_t*, int, int, int, int)) { ctx->on_cursor = fn; }
+
+EXPORT int freevnc_get_last_error(vnc_context* ctx) { return ctx->last_error; }
+
+/* Session: not connected in this version of the stand-in. */
+
+EXPORT int freevnc_connect(vnc_context* ctx)
+{
+    ctx->last_error = VNC_ERROR_NOT_REACHED;
+    return 0;
+}
+
+EXPORT int freevnc_disconnect(vnc_context* ctx) { return 0; }
+EXPORT int freevnc_cancel_connection(vnc_context* ctx) { return 0; }
+EXPORT int freevnc_check_event_handles(vnc_context* ctx) { return 0; }
+EXPORT void freevnc_waitforsingleobject(vnc_context* ctx) {}
+EXPORT uint32_t freevnc_waitforsingleobjectex(vnc_context* ctx, uint32_t timeout) { return 0xFFFFFFFF; }
+
+EXPORT const uint8_t* freevnc_get_security_types(vnc_context* ctx, uint8_t* length)
+{
+    static const uint8_t none[1];
+    *length = 0;
+    return none;
+}
+
+EXPORT uint32_t freevnc_get_server_width(vnc_context* ctx) { return 0; }
+EXPORT uint32_t freevnc_get_server_height(vnc_context* ctx) { return 0; }
+EXPORT int freevnc_set_display_buffer(vnc_context* ctx, uint8_t* buffer) { return 0; }
+EXPORT void freevnc_request_framebuffer_update(vnc_context* ctx, bool incremental) {}
+EXPORT bool freevnc_is_remote_sizing_supported(vnc_context* ctx) { return false; }
+EXPORT void freevnc_set_desktop_size(vnc_context* ctx, uint16_t width, uint16_t height) {}
+EXPORT void freevnc_send_keyboard_event(vnc_context* ctx, uint32_t keycode, uint32_t keysym, bool down) {}
+EXPORT void freevnc_send_mouse_input(vnc_context* ctx, uint8_t mask, uint16_t x, uint16_t y) {}
+EXPORT void freevnc_send_clipboard(vnc_context* ctx, const char* text, int length) {}
+EXPORT void freevnc_request_server_clipboard(vnc_context* ctx) {}
+EXPORT bool freevnc_get_qemu(vnc_context* ctx) { return false; }
+EXPORT bool freevnc_get_qemu_extended_key_event_supported(vnc_context* ctx) { return false; }
+EXPORT int freevnc_send_qemu_extended_key_event(vnc_context* ctx, uint16_t down, uint32_t keysym, uint32_t keycode) { return 0; }
+EXPORT bool freevnc_get_apple_remote_desktop(vnc_context* ctx) { return false; }
+EXPORT bool freevnc_get_ultra(vnc_context* ctx) { return false; }
+
+/* Key codes (winpr) */
+
+EXPORT uint32_t freevnc_keyboard_vk_from_xkb_keycode(uint32_t keycode)
+{
+    /* winpr's EVDEV table is indexed by X keycodes. */
+    return GetVirtualKeyCodeFromKeycode(keycode, KEYCODE_TYPE_EVDEV);
+}
+
+EXPORT uint32_t freevnc_keyboard_vk_from_evdev_keycode(uint32_t keycode)
+{
+    /* A kernel evdev code is its X keycode less 8. */
+    return GetVirtualKeyCodeFromKeycode(keycode + 8, KEYCODE_TYPE_EVDEV);
+}
+
+EXPORT uint32_t freevnc_keyboard_vk_from_apple_keycode(uint32_t keycode)
+{
+    /* winpr's Apple table starts at 8. */
+    return GetVirtualKeyCodeFromKeycode(keycode + 8, KEYCODE_TYPE_APPLE);
+}
+
+EXPORT uint32_t freevnc_keyboard_scancode_from_vk(uint32_t vk) { return GetVirtualScanCodeFromVirtualKeyCode(vk, 4); }
+
+EXPORT uint32_t freevnc_keyboard_qemu_encode(uint32_t scancode)
+{
+    return (scancode & 0xFF) | ((scancode & KBDEXT) ? 0x80 : 0);
+}
+
+/* Logging (winpr WLog) */
+
+EXPORT void freevnc_print_message(const char* tag, int level, uint32_t line, const char* file, const char* function, const char* message)
+{
+    wLog* log = WLog_Get(tag);
+    if (log && WLog_IsLevelActive(log, (DWORD)level))
+        WLog_PrintMessage(log, WLOG_MESSAGE_TEXT, (DWORD)level, line, file, function, "%s", message);
+}
+
+EXPORT bool freevnc_set_log_output(int level, const char* path, const char* name)
+{
+    wLog* root = WLog_GetRoot();
+    wLogAppender* appender;
+    if (!root || !path || !name || !WLog_SetLogAppenderType(root, WLOG_APPENDER_FILE))
+        return false;
+    appender = WLog_GetLogAppender(root);
+    return appender && WLog_ConfigureAppender(appender, "outputfilepath", (void*)path) &&
+           WLog_ConfigureAppender(appender, "outputfilename", (void*)name) &&
+           WLog_SetLogLevel(root, (DWORD)level) && WLog_OpenAppender(root);
+}
+
+/* Plain stand-in: the callbacks below are kept, and nothing calls them. */
+
+#define KEEP_CALLBACK(name, slot) \
+    EXPORT void name(vnc_context* ctx, void* fn) { ctx->kept[slot] = fn; }
+
+KEEP_CALLBACK(freevnc_set_on_display_info, KEPT_DISPLAY_INFO)
+KEEP_CALLBACK(freevnc_set_on_verify_certificate, KEPT_VERIFY_CERTIFICATE)
+KEEP_CALLBACK(freevnc_set_on_verify_certificate_ex, KEPT_VERIFY_CERTIFICATE_EX)
+KEEP_CALLBACK(freevnc_set_on_verify_rsa_key, KEPT_VERIFY_RSA_KEY)
+KEEP_CALLBACK(freevnc_set_on_qemu_audio_begin, KEPT_QEMU_AUDIO_BEGIN)
+KEEP_CALLBACK(freevnc_set_on_qemu_audio_end, KEPT_QEMU_AUDIO_END)
+KEEP_CALLBACK(freevnc_set_on_qemu_audio_data, KEPT_QEMU_AUDIO_DATA)
+KEEP_CALLBACK(freevnc_set_on_qemu_led_state, KEPT_QEMU_LED_STATE)
+KEEP_CALLBACK(freevnc_set_on_qemu_pointer_motion_mode, KEPT_QEMU_POINTER_MOTION_MODE)
+KEEP_CALLBACK(freevnc_set_on_ard_new_cursor_image, KEPT_ARD_NEW_CURSOR_IMAGE)
+KEEP_CALLBACK(freevnc_set_on_ard_set_cursor_image, KEPT_ARD_SET_CURSOR_IMAGE)
+KEEP_CALLBACK(freevnc_set_on_vmrc_new_cursor_image, KEPT_VMRC_NEW_CURSOR_IMAGE)
+KEEP_CALLBACK(freevnc_set_on_vmrc_new_cursor_state, KEPT_VMRC_NEW_CURSOR_STATE)
+KEEP_CALLBACK(freevnc_vmrc_set_on_server_caps_callback, KEPT_VMRC_SERVER_CAPS)
+KEEP_CALLBACK(freevnc_set_on_vmrc_server_led_state, KEPT_VMRC_SERVER_LED_STATE)
+KEEP_CALLBACK(freevnc_drac_set_on_key2_request_callback, KEPT_DRAC_KEY2_REQUEST)
+KEEP_CALLBACK(freevnc_drac_set_on_session_is_shared_callback, KEPT_DRAC_SESSION_IS_SHARED)
+KEEP_CALLBACK(freevnc_drac_set_on_sharing_request_callback, KEPT_DRAC_SHARING_REQUEST)
+KEEP_CALLBACK(freevnc_drac_set_on_sharing_request_approved_callback, KEPT_DRAC_SHARING_REQUEST_APPROVED)
+KEEP_CALLBACK(freevnc_drac_set_on_chat_message_callback, KEPT_DRAC_CHAT_MESSAGE)
+KEEP_CALLBACK(freevnc_drac_set_on_client_join_callback, KEPT_DRAC_CLIENT_JOIN)
+KEEP_CALLBACK(freevnc_drac_set_on_client_exit_callback, KEPT_DRAC_CLIENT_EXIT)
+KEEP_CALLBACK(freevnc_drac_set_on_client_list_callback, KEPT_DRAC_CLIENT_LIST)
+
+/* Plain stand-in: settings with no counterpart in libvncclient, kept and not used. */
+
+EXPORT void freevnc_set_dsm_plugin(vnc_context* ctx, const char* path) { replace_copy(&ctx->dsm_plugin, path); }
+EXPORT void freevnc_set_mvs_disable_simd(vnc_context* ctx, bool disable) { ctx->mvs_disable_simd = disable; }
+EXPORT void freevnc_set_resolution_quality(vnc_context* ctx, uint32_t quality) { ctx->resolution_quality = quality; }
+EXPORT void freevnc_set_session_select_request_type(vnc_context* ctx, uint32_t type) { ctx->session_select_request_type = type; }
+
+EXPORT void freevnc_set_session_visibility(vnc_context* ctx, bool visibility, const char* message)
+{
+    ctx->session_visibility = visibility;
+    replace_copy(&ctx->session_message, message);
+}
+
+/* Plain stand-in: Dell DRAC. This library is built without DRAC support. */
+
+EXPORT bool freevnc_get_drac(vnc_context* ctx) { return false; }
+EXPORT int freevnc_send_drac_key2(vnc_context* ctx, const char* key2) { return 0; }
+EXPORT int freevnc_send_drac_sharing_request(vnc_context* ctx) { return 0; }
+EXPORT int freevnc_send_drac_sharing_approval(vnc_context* ctx, uint8_t approval, uint32_t client_id) { return 0; }
+EXPORT int freevnc_send_drac_chat(vnc_context* ctx, const void* message, uint16_t size) { return 0; }
+EXPORT int freevnc_send_drac_update_statistics(vnc_context* ctx, bool state) { return 0; }
+EXPORT int freevnc_send_drac_focus_out(vnc_context* ctx) { return 0; }
+EXPORT int freevnc_send_drac_window_close(vnc_context* ctx) { return 0; }
+
+/* Plain stand-in: VMware. */
+
+EXPORT void freevnc_set_enable_vmrc(vnc_context* ctx, bool enable) { ctx->vmrc = enable; }
+EXPORT bool freevnc_get_vmrc(vnc_context* ctx) { return false; }
+EXPORT void* freevnc_get_vmrc_client_context(vnc_context* ctx) { return NULL; }
+EXPORT bool freevnc_vmrc_use_vmw_key_event(vnc_context* ctx) { return false; }
+EXPORT bool freevnc_vmrc_use_vmw_request_resolution(vnc_context* ctx) { return false; }
+EXPORT int freevnc_send_vmrc_resolution_request(vnc_context* ctx, int16_t width, int16_t height) { return 0; }
+
+/* Plain stand-in: QEMU beyond extended key events. */
+
+EXPORT void* freevnc_get_qemu_client_context(vnc_context* ctx) { return NULL; }
+EXPORT bool freevnc_get_qemu_audio_supported(vnc_context* ctx) { return false; }
+EXPORT bool freevnc_get_qemu_led_state_supported(vnc_context* ctx) { return false; }
+EXPORT bool freevnc_get_qemu_pointer_motion_change_supported(vnc_context* ctx) { return false; }
+EXPORT bool freevnc_get_qemu_pointer_motion_is_absolute(vnc_context* ctx) { return false; }
+EXPORT void freevnc_set_enable_qemu_audio(vnc_context* ctx, bool enable) { ctx->qemu_audio = enable; }
+EXPORT void freevnc_set_enable_qemu_led_state(vnc_context* ctx, bool enable) { ctx->qemu_led_state = enable; }
+EXPORT void freevnc_set_enable_qemu_pointer_motion_change(vnc_context* ctx, bool enable) { ctx->qemu_pointer_motion_change = enable; }
+EXPORT int freevnc_send_qemu_audio_enable(vnc_context* ctx) { return 0; }
+EXPORT int freevnc_send_qemu_audio_disable(vnc_context* ctx) { return 0; }
+EXPORT int freevnc_send_qemu_audio_set_format(vnc_context* ctx, uint8_t format, uint8_t channels, uint32_t frequency) { return 0; }
+
+/* Plain stand-in: Apple Remote Desktop. */
+
+EXPORT int freevnc_set_ard_display(vnc_context* ctx, uint32_t display)
+{
+    ctx->ard_display = display;
+    return 0;
+}
+
+EXPORT void freevnc_send_ard_scroll_wheel_event(vnc_context* ctx, int32_t dx, int32_t dy, int32_t dz, uint32_t fdx, uint32_t fdy,
+                                                uint32_t fdz, uint32_t pdx, uint32_t pdy, uint32_t pdz, uint32_t scroll_phase,
+                                                uint32_t momentum_phase, uint32_t scroll_count, uint32_t flags, uint16_t x, uint16_t y)
+{
+}
+
+/* Plain stand-in: UltraVNC. */
+
+EXPORT void freevnc_send_switch_desktop(vnc_context* ctx, uint16_t x, uint16_t y) {}
+EXPORT void* freevnc_get_ultra_client_context(vnc_context* ctx) { return NULL; }
