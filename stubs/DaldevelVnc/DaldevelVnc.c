@@ -5,13 +5,21 @@
  * marked "plain stand-in" keep what they are given and answer as a library built without that
  * extension would; they write nothing on the wire.
  */
+#include <errno.h>
+#include <fcntl.h>
+#include <netdb.h>
+#include <poll.h>
 #include <stdbool.h>
 #include <stdint.h>
+#include <stdio.h>
 #include <stdlib.h>
 #include <string.h>
+#include <sys/socket.h>
+#include <unistd.h>
 
 #include <rfb/rfbclient.h>
 #include <winpr/input.h>
+#include <winpr/string.h>
 #include <winpr/wlog.h>
 
 #define EXPORT __attribute__((visibility("default")))
@@ -96,6 +104,16 @@ struct vnc_context
     uint32_t ard_display;
     uint32_t resolution_quality;
     uint32_t session_select_request_type;
+
+    /* The session */
+    rfbClient* client;
+    uint8_t* frame_buffer;
+    _Atomic int sock;
+    _Atomic bool cancelled;
+    int server_major;
+    int server_minor;
+    uint8_t security_types[255];
+    uint8_t security_type_count;
 };
 
 static void replace_copy(char** field, const char* value)
@@ -116,6 +134,7 @@ EXPORT vnc_context* freevnc_context_new(const char* host, int port, const char* 
     replace_copy(&ctx->username, username);
     replace_copy(&ctx->password, password);
     ctx->resolution_quality = UINT32_MAX;
+    ctx->sock = -1;
     return ctx;
 }
 
@@ -142,29 +161,301 @@ EXPORT void freevnc_set_on_cursor_image_changed(vnc_context* ctx, void (*fn)(vnc
 
 EXPORT int freevnc_get_last_error(vnc_context* ctx) { return ctx->last_error; }
 
-/* Session: not connected in this version of the stand-in. */
+/* Transport: TCP, through an UltraVNC repeater when a proxy is set, then the pre-connection PDU. */
 
-EXPORT int freevnc_connect(vnc_context* ctx)
+static bool write_all(int sock, const void* data, size_t length)
 {
-    ctx->last_error = VNC_ERROR_NOT_REACHED;
+    const uint8_t* bytes = data;
+    while (length > 0)
+    {
+        ssize_t sent = send(sock, bytes, length, MSG_NOSIGNAL);
+        if (sent < 0 && errno == EINTR)
+            continue;
+        if (sent <= 0)
+            return false;
+        bytes += sent;
+        length -= (size_t)sent;
+    }
+    return true;
+}
+
+static bool read_all(int sock, void* data, size_t length)
+{
+    uint8_t* bytes = data;
+    while (length > 0)
+    {
+        ssize_t received = recv(sock, bytes, length, 0);
+        if (received < 0 && errno == EINTR)
+            continue;
+        if (received <= 0)
+            return false;
+        bytes += received;
+        length -= (size_t)received;
+    }
+    return true;
+}
+
+static int open_tcp(const char* host, int port)
+{
+    struct addrinfo hints = { .ai_socktype = SOCK_STREAM };
+    struct addrinfo *list, *address;
+    char service[16];
+    int sock = -1;
+    snprintf(service, sizeof(service), "%d", port);
+    if (!host || getaddrinfo(host, service, &hints, &list) != 0)
+        return -1;
+    for (address = list; address && sock < 0; address = address->ai_next)
+    {
+        sock = socket(address->ai_family, address->ai_socktype, address->ai_protocol);
+        if (sock >= 0 && connect(sock, address->ai_addr, address->ai_addrlen) != 0)
+        {
+            close(sock);
+            sock = -1;
+        }
+    }
+    freeaddrinfo(list);
+    return sock;
+}
+
+static int open_repeater(vnc_context* ctx)
+{
+    rfbClient* relay = rfbGetClient(8, 3, 4);
+    char* host = strdup(ctx->proxy);
+    char* colon = strrchr(host, ':');
+    int port = 5900;
+    int sock = -1;
+    if (colon)
+    {
+        *colon = '\0';
+        port = atoi(colon + 1);
+    }
+    if (ConnectToRFBRepeater(relay, host, port, ctx->host, ctx->port))
+    {
+        /* libvncclient leaves the socket non-blocking. */
+        sock = relay->sock;
+        relay->sock = RFB_INVALID_SOCKET;
+        fcntl(sock, F_SETFL, fcntl(sock, F_GETFL) & ~O_NONBLOCK);
+    }
+    rfbClientCleanup(relay);
+    free(host);
+    return sock;
+}
+
+static void put_le(uint8_t* bytes, uint32_t value, int size)
+{
+    for (int i = 0; i < size; i++)
+        bytes[i] = (uint8_t)(value >> (8 * i));
+}
+
+/* RDP_PRECONNECTION_PDU_V2_HEADER, then the blob in UTF-16LE with a zero unit. */
+static bool write_pcb(int sock, const char* pcb)
+{
+    WCHAR* blob = NULL;
+    uint8_t header[18];
+    int units = ConvertToUnicode(CP_UTF8, 0, pcb, -1, &blob, 0);
+    bool written;
+    if (units <= 0)
+        return false;
+    put_le(header, 18 + 2 * (uint32_t)units, 4);
+    put_le(header + 4, 0, 4);
+    put_le(header + 8, 2, 4);
+    put_le(header + 12, 0, 4);
+    put_le(header + 16, (uint32_t)units - 1, 2);
+    written = write_all(sock, header, sizeof(header)) && write_all(sock, blob, 2 * (size_t)units);
+    free(blob);
+    return written;
+}
+
+static int open_transport(vnc_context* ctx)
+{
+    int sock = ctx->proxy ? open_repeater(ctx) : open_tcp(ctx->host, ctx->port);
+    ctx->sock = sock;
+    /* A cancel that came before the socket was known is seen here. */
+    if (sock >= 0 && (ctx->cancelled || (ctx->pcb && !write_pcb(sock, ctx->pcb))))
+    {
+        close(sock);
+        ctx->sock = sock = -1;
+    }
+    return sock;
+}
+
+/* Session */
+
+static int context_tag;
+
+static vnc_context* context_of(rfbClient* client) { return rfbClientGetClientData(client, &context_tag); }
+
+static int fail(vnc_context* ctx, int error)
+{
+    ctx->last_error = ctx->cancelled ? VNC_ERROR_CANCELLED : error;
     return 0;
 }
 
-EXPORT int freevnc_disconnect(vnc_context* ctx) { return 0; }
-EXPORT int freevnc_cancel_connection(vnc_context* ctx) { return 0; }
-EXPORT int freevnc_check_event_handles(vnc_context* ctx) { return 0; }
-EXPORT void freevnc_waitforsingleobject(vnc_context* ctx) {}
-EXPORT uint32_t freevnc_waitforsingleobjectex(vnc_context* ctx, uint32_t timeout) { return 0xFFFFFFFF; }
+/* Reads the server's version and security types on a connection of its own, then closes it. */
+static bool probe(vnc_context* ctx)
+{
+    char version[13] = { 0 };
+    uint32_t type;
+    int sock = open_transport(ctx);
+    bool read = sock >= 0 && read_all(sock, version, 12) &&
+                sscanf(version, "RFB %d.%d", &ctx->server_major, &ctx->server_minor) == 2;
+    ctx->security_type_count = 0;
+    if (read && ctx->server_minor < 7)
+    {
+        read = write_all(sock, "RFB 003.003\n", 12) && read_all(sock, &type, 4);
+        type = ntohl(type);
+        if (read && type != 0)
+        {
+            ctx->security_types[0] = (uint8_t)type;
+            ctx->security_type_count = 1;
+        }
+    }
+    else if (read)
+    {
+        read = write_all(sock, "RFB 003.008\n", 12) && read_all(sock, &ctx->security_type_count, 1) &&
+               read_all(sock, ctx->security_types, ctx->security_type_count);
+    }
+    if (sock >= 0)
+        close(sock);
+    ctx->sock = -1;
+    return read;
+}
+
+static char* get_password(rfbClient* client)
+{
+    vnc_context* ctx = context_of(client);
+    return strdup(ctx->password ? ctx->password : "");
+}
+
+static rfbCredential* get_credential(rfbClient* client, int type)
+{
+    vnc_context* ctx = context_of(client);
+    rfbCredential* credential;
+    if (type != rfbCredentialTypeUser || !(credential = calloc(1, sizeof(rfbCredential))))
+        return NULL;
+    credential->userCredential.username = strdup(ctx->username ? ctx->username : "");
+    credential->userCredential.password = strdup(ctx->password ? ctx->password : "");
+    return credential;
+}
+
+static rfbBool malloc_frame_buffer(rfbClient* client)
+{
+    vnc_context* ctx = context_of(client);
+    free(client->frameBuffer);
+    ctx->frame_buffer = client->frameBuffer = calloc((size_t)client->width * client->height, 4);
+    return client->frameBuffer != NULL;
+}
+
+static void got_frame_buffer_update(rfbClient* client, int x, int y, int width, int height)
+{
+    vnc_context* ctx = context_of(client);
+    if (ctx->on_region_updated)
+        ctx->on_region_updated(ctx, x, y, width, height);
+}
+
+EXPORT int freevnc_connect(vnc_context* ctx)
+{
+    rfbClient* client;
+    uint32_t type = ctx->security_type;
+    ctx->cancelled = false;
+    ctx->last_error = VNC_ERROR_NONE;
+    if (ctx->client)
+        return 1;
+    if (!probe(ctx))
+        return fail(ctx, VNC_ERROR_NOT_REACHED);
+    if (type == 0 && ctx->on_authenticate && (type = ctx->on_authenticate(ctx)) == 0)
+        return fail(ctx, VNC_ERROR_AUTHENTICATION);
+
+    client = rfbGetClient(8, 3, 4);
+    rfbClientSetClientData(client, &context_tag, ctx);
+    if (type != 0)
+        SetClientAuthSchemes(client, &type, 1);
+    client->GetPassword = get_password;
+    client->GetCredential = get_credential;
+    client->MallocFrameBuffer = malloc_frame_buffer;
+    client->GotFrameBufferUpdate = got_frame_buffer_update;
+    client->canHandleNewFBSize = TRUE;
+    if ((client->sock = open_transport(ctx)) < 0)
+    {
+        rfbClientCleanup(client);
+        return fail(ctx, VNC_ERROR_NOT_REACHED);
+    }
+    client->listenSpecified = TRUE;
+    if (!rfbInitClient(client, NULL, NULL))
+    {
+        /* rfbInitClient has freed the client and closed its socket. */
+        free(ctx->frame_buffer);
+        ctx->frame_buffer = NULL;
+        ctx->sock = -1;
+        return fail(ctx, VNC_ERROR_AUTHENTICATION);
+    }
+    ctx->client = client;
+    return 1;
+}
+
+EXPORT int freevnc_disconnect(vnc_context* ctx)
+{
+    if (!ctx->client)
+        return 0;
+    rfbClientCleanup(ctx->client);
+    free(ctx->frame_buffer);
+    ctx->frame_buffer = NULL;
+    ctx->client = NULL;
+    ctx->sock = -1;
+    return 1;
+}
+
+EXPORT int freevnc_cancel_connection(vnc_context* ctx)
+{
+    int sock = ctx->sock;
+    ctx->cancelled = true;
+    return sock >= 0 && shutdown(sock, SHUT_RDWR) == 0;
+}
+
+/* 0 ready, 0x102 timed out, 0xFFFFFFFF not connected or failed; a negative timeout waits for ever. */
+static uint32_t wait_for_data(vnc_context* ctx, int timeout)
+{
+    struct pollfd fd;
+    int ready;
+    if (!ctx->client)
+        return 0xFFFFFFFF;
+    if (ctx->client->buffered > 0)
+        return 0;
+    fd.fd = ctx->client->sock;
+    fd.events = POLLIN;
+    ready = poll(&fd, 1, timeout);
+    if (ctx->cancelled)
+    {
+        ctx->last_error = VNC_ERROR_CANCELLED;
+        return 0xFFFFFFFF;
+    }
+    return ready > 0 ? 0 : ready == 0 ? 0x102 : 0xFFFFFFFF;
+}
+
+EXPORT void freevnc_waitforsingleobject(vnc_context* ctx) { wait_for_data(ctx, -1); }
+EXPORT uint32_t freevnc_waitforsingleobjectex(vnc_context* ctx, uint32_t timeout) { return wait_for_data(ctx, (int)timeout); }
+
+EXPORT int freevnc_check_event_handles(vnc_context* ctx)
+{
+    if (!ctx->client)
+        return 0;
+    while (wait_for_data(ctx, 0) == 0)
+    {
+        if (!HandleRFBServerMessage(ctx->client))
+            return fail(ctx, VNC_ERROR_CONNECTION_LOST);
+    }
+    return ctx->cancelled ? 0 : 1;
+}
 
 EXPORT const uint8_t* freevnc_get_security_types(vnc_context* ctx, uint8_t* length)
 {
-    static const uint8_t none[1];
-    *length = 0;
-    return none;
+    *length = ctx->security_type_count;
+    return ctx->security_types;
 }
 
-EXPORT uint32_t freevnc_get_server_width(vnc_context* ctx) { return 0; }
-EXPORT uint32_t freevnc_get_server_height(vnc_context* ctx) { return 0; }
+EXPORT uint32_t freevnc_get_server_width(vnc_context* ctx) { return ctx->client ? (uint32_t)ctx->client->width : 0; }
+EXPORT uint32_t freevnc_get_server_height(vnc_context* ctx) { return ctx->client ? (uint32_t)ctx->client->height : 0; }
+
 EXPORT int freevnc_set_display_buffer(vnc_context* ctx, uint8_t* buffer) { return 0; }
 EXPORT void freevnc_request_framebuffer_update(vnc_context* ctx, bool incremental) {}
 EXPORT bool freevnc_is_remote_sizing_supported(vnc_context* ctx) { return false; }
