@@ -114,6 +114,11 @@ struct vnc_context
     int server_minor;
     uint8_t security_types[255];
     uint8_t security_type_count;
+    uint8_t* display;
+    char encodings[128];
+    char* clipboard;
+    int clipboard_length;
+    bool resize_requested;
 };
 
 static void replace_copy(char** field, const char* value)
@@ -281,6 +286,8 @@ static int open_transport(vnc_context* ctx)
 
 /* Session */
 
+EXPORT void freevnc_request_server_clipboard(vnc_context* ctx);
+
 static int context_tag;
 
 static vnc_context* context_of(rfbClient* client) { return rfbClientGetClientData(client, &context_tag); }
@@ -338,19 +345,85 @@ static rfbCredential* get_credential(rfbClient* client, int type)
     return credential;
 }
 
+/* Called at connect (ctx->client not yet set) and whenever the server changes the size. */
 static rfbBool malloc_frame_buffer(rfbClient* client)
 {
     vnc_context* ctx = context_of(client);
+    int rect[4] = { 0, 0, client->width, client->height };
     free(client->frameBuffer);
     ctx->frame_buffer = client->frameBuffer = calloc((size_t)client->width * client->height, 4);
-    return client->frameBuffer != NULL;
+    if (!client->frameBuffer)
+        return FALSE;
+    if (ctx->client)
+    {
+        /* The caller's buffer no longer fits. */
+        ctx->display = NULL;
+        if (ctx->on_display_change)
+            ctx->on_display_change(ctx, rect);
+        if (ctx->on_display_change_ex)
+            ctx->on_display_change_ex(ctx, rect, ctx->resize_requested ? 1 : 0, 0);
+        ctx->resize_requested = false;
+    }
+    return TRUE;
 }
 
+/* Copies the rectangle into the caller's buffer: XRGB32, or 3 bytes a pixel at colour level 3. */
 static void got_frame_buffer_update(rfbClient* client, int x, int y, int width, int height)
 {
     vnc_context* ctx = context_of(client);
+    size_t pixel = ctx->color_level == 3 ? 3 : 4;
+    for (int row = y; ctx->display && row < y + height; row++)
+    {
+        size_t offset = (size_t)row * client->width + x;
+        const uint8_t* source = client->frameBuffer + offset * 4;
+        uint8_t* target = ctx->display + offset * pixel;
+        for (int column = 0; column < width; column++)
+            memcpy(target + column * pixel, source + column * 4, pixel);
+    }
     if (ctx->on_region_updated)
         ctx->on_region_updated(ctx, x, y, width, height);
+}
+
+static void got_cut_text(rfbClient* client, const char* text, int length)
+{
+    vnc_context* ctx = context_of(client);
+    char* copy = malloc((size_t)length + 1);
+    if (!copy)
+        return;
+    memcpy(copy, text, (size_t)length);
+    copy[length] = '\0';
+    free(ctx->clipboard);
+    ctx->clipboard = copy;
+    ctx->clipboard_length = length;
+    freevnc_request_server_clipboard(ctx);
+}
+
+static void got_cursor_shape(rfbClient* client, int xhot, int yhot, int width, int height, int bytes_per_pixel)
+{
+    vnc_context* ctx = context_of(client);
+    if (ctx->on_cursor)
+        ctx->on_cursor(ctx, client->rcSource, client->rcMask, xhot, yhot, width, height);
+}
+
+static const char* const encoding_names[] = {
+    "raw", "copyrect", "rre", "corre", "hextile", "zlib", "tight", "zlibhex", "ultra", "trle", "zrle", "zywrle",
+};
+
+static void apply_settings(vnc_context* ctx, rfbClient* client)
+{
+    /* libvncclient's default is R,G,B,X in memory; XRGB32 is B,G,R,X. */
+    client->format.redShift = ctx->invert ? 0 : 16;
+    client->format.blueShift = ctx->invert ? 16 : 0;
+    if (ctx->encoding > 0 && ctx->encoding <= (int)(sizeof(encoding_names) / sizeof(encoding_names[0])))
+    {
+        snprintf(ctx->encodings, sizeof(ctx->encodings), "%s %s", encoding_names[ctx->encoding - 1], client->appData.encodingsString);
+        client->appData.encodingsString = ctx->encodings;
+    }
+    client->appData.enableJPEG = ctx->quality >= 1 && ctx->quality <= 9;
+    client->appData.qualityLevel = client->appData.enableJPEG ? (int)ctx->quality : -1;
+    client->appData.useRemoteCursor = ctx->on_cursor != NULL;
+    client->GotXCutText = got_cut_text;
+    client->GotCursorShape = got_cursor_shape;
 }
 
 EXPORT int freevnc_connect(vnc_context* ctx)
@@ -375,6 +448,7 @@ EXPORT int freevnc_connect(vnc_context* ctx)
     client->MallocFrameBuffer = malloc_frame_buffer;
     client->GotFrameBufferUpdate = got_frame_buffer_update;
     client->canHandleNewFBSize = TRUE;
+    apply_settings(ctx, client);
     if ((client->sock = open_transport(ctx)) < 0)
     {
         rfbClientCleanup(client);
@@ -402,6 +476,7 @@ EXPORT int freevnc_disconnect(vnc_context* ctx)
     ctx->frame_buffer = NULL;
     ctx->client = NULL;
     ctx->sock = -1;
+    ctx->display = NULL;
     return 1;
 }
 
@@ -456,14 +531,74 @@ EXPORT const uint8_t* freevnc_get_security_types(vnc_context* ctx, uint8_t* leng
 EXPORT uint32_t freevnc_get_server_width(vnc_context* ctx) { return ctx->client ? (uint32_t)ctx->client->width : 0; }
 EXPORT uint32_t freevnc_get_server_height(vnc_context* ctx) { return ctx->client ? (uint32_t)ctx->client->height : 0; }
 
-EXPORT int freevnc_set_display_buffer(vnc_context* ctx, uint8_t* buffer) { return 0; }
-EXPORT void freevnc_request_framebuffer_update(vnc_context* ctx, bool incremental) {}
-EXPORT bool freevnc_is_remote_sizing_supported(vnc_context* ctx) { return false; }
-EXPORT void freevnc_set_desktop_size(vnc_context* ctx, uint16_t width, uint16_t height) {}
-EXPORT void freevnc_send_keyboard_event(vnc_context* ctx, uint32_t keycode, uint32_t keysym, bool down) {}
-EXPORT void freevnc_send_mouse_input(vnc_context* ctx, uint8_t mask, uint16_t x, uint16_t y) {}
-EXPORT void freevnc_send_clipboard(vnc_context* ctx, const char* text, int length) {}
-EXPORT void freevnc_request_server_clipboard(vnc_context* ctx) {}
+/* Screen and input */
+
+EXPORT int freevnc_set_display_buffer(vnc_context* ctx, uint8_t* buffer)
+{
+    if (!buffer || !ctx->client)
+        return 0;
+    ctx->display = buffer;
+    return 1;
+}
+
+EXPORT void freevnc_request_framebuffer_update(vnc_context* ctx, bool incremental)
+{
+    if (ctx->client)
+        SendFramebufferUpdateRequest(ctx->client, 0, 0, ctx->client->width, ctx->client->height, incremental);
+}
+
+EXPORT bool freevnc_is_remote_sizing_supported(vnc_context* ctx)
+{
+    return ctx->extended_desktop_sizing && ctx->client && ctx->client->screen.width != 0;
+}
+
+/* Written here: libvncclient 0.9.14's SendExtDesktopSize sends no screen id. */
+EXPORT void freevnc_set_desktop_size(vnc_context* ctx, uint16_t width, uint16_t height)
+{
+    rfbSetDesktopSizeMsg message = { .type = rfbSetDesktopSize, .width = htons(width), .height = htons(height), .numberOfScreens = 1 };
+    rfbExtDesktopScreen screen;
+    if (!freevnc_is_remote_sizing_supported(ctx))
+        return;
+    screen = ctx->client->screen;
+    screen.x = screen.y = 0;
+    screen.width = htons(width);
+    screen.height = htons(height);
+    ctx->resize_requested = WriteToRFBServer(ctx->client, (char*)&message, sz_rfbSetDesktopSizeMsg) &&
+                            WriteToRFBServer(ctx->client, (char*)&screen, sz_rfbExtDesktopScreen);
+}
+
+static rfbClient* input_client(vnc_context* ctx) { return ctx->connection_mode == 1 ? NULL : ctx->client; }
+
+EXPORT void freevnc_send_keyboard_event(vnc_context* ctx, uint32_t keycode, uint32_t keysym, bool down)
+{
+    rfbClient* client = input_client(ctx);
+    if (client && keycode != 0 && ctx->qemu_extended_key_event && SupportsClient2Server(client, rfbQemuEvent))
+        SendExtendedKeyEvent(client, keysym, keycode, down);
+    else if (client)
+        SendKeyEvent(client, keysym, down);
+}
+
+EXPORT void freevnc_send_mouse_input(vnc_context* ctx, uint8_t mask, uint16_t x, uint16_t y)
+{
+    if (input_client(ctx))
+        SendPointerEvent(ctx->client, x, y, mask);
+}
+
+EXPORT void freevnc_send_clipboard(vnc_context* ctx, const char* text, int length)
+{
+    if (input_client(ctx) && text)
+        SendClientCutText(ctx->client, (char*)text, length);
+}
+
+/* RFB has no request: the text the server sent last is handed on again. */
+EXPORT void freevnc_request_server_clipboard(vnc_context* ctx)
+{
+    if (ctx->clipboard && ctx->on_server_clipboard)
+        ctx->on_server_clipboard(ctx, ctx->clipboard, ctx->clipboard_length);
+    if (ctx->clipboard && ctx->on_server_cut_text)
+        ctx->on_server_cut_text(ctx, ctx->clipboard, ctx->clipboard_length);
+}
+
 EXPORT bool freevnc_get_qemu(vnc_context* ctx) { return false; }
 EXPORT bool freevnc_get_qemu_extended_key_event_supported(vnc_context* ctx) { return false; }
 EXPORT int freevnc_send_qemu_extended_key_event(vnc_context* ctx, uint16_t down, uint32_t keysym, uint32_t keycode) { return 0; }

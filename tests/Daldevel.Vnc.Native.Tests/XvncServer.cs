@@ -7,8 +7,8 @@ using System.Net.Sockets;
 namespace Daldevel.Vnc.Native.Tests;
 
 /// <summary>
-/// TigerVNC's Xvnc on 127.0.0.1 and a free port, offering VncAuth and None, with the X tools on
-/// its display. Stopped on Dispose.
+/// TigerVNC's Xvnc on 127.0.0.1 and a free port, offering VncAuth and None, with the classic
+/// cursor (-retro; its default one is blank) and the X tools on its display. Stopped on Dispose.
 /// </summary>
 public sealed class XvncServer : IDisposable
 {
@@ -29,7 +29,7 @@ public sealed class XvncServer : IDisposable
             vncpasswd.StandardOutput.BaseStream.CopyTo(file);
         }
         Port = FreePort();
-        process = Process.Start(new ProcessStartInfo("Xvnc", $"-displayfd 1 -rfbport {Port} -localhost -geometry {Width}x{Height} -depth 24 -SecurityTypes VncAuth,None -PasswordFile {passwordFile}")
+        process = Process.Start(new ProcessStartInfo("Xvnc", $"-retro -displayfd 1 -rfbport {Port} -localhost -geometry {Width}x{Height} -depth 24 -SecurityTypes VncAuth,None -PasswordFile {passwordFile}")
         {
             RedirectStandardOutput = true,
             RedirectStandardError = true,
