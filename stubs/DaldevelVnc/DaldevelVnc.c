@@ -599,11 +599,35 @@ EXPORT void freevnc_request_server_clipboard(vnc_context* ctx)
         ctx->on_server_cut_text(ctx, ctx->clipboard, ctx->clipboard_length);
 }
 
-EXPORT bool freevnc_get_qemu(vnc_context* ctx) { return false; }
-EXPORT bool freevnc_get_qemu_extended_key_event_supported(vnc_context* ctx) { return false; }
-EXPORT int freevnc_send_qemu_extended_key_event(vnc_context* ctx, uint16_t down, uint32_t keysym, uint32_t keycode) { return 0; }
-EXPORT bool freevnc_get_apple_remote_desktop(vnc_context* ctx) { return false; }
-EXPORT bool freevnc_get_ultra(vnc_context* ctx) { return false; }
+/* Server kinds, from the probe at connect; QEMU extended key events */
+
+static bool offered(vnc_context* ctx, uint8_t type) { return memchr(ctx->security_types, type, ctx->security_type_count) != NULL; }
+
+EXPORT bool freevnc_get_apple_remote_desktop(vnc_context* ctx)
+{
+    return (ctx->server_major == 3 && ctx->server_minor == 889) || offered(ctx, rfbARD);
+}
+
+EXPORT bool freevnc_get_ultra(vnc_context* ctx)
+{
+    int minor = ctx->server_minor;
+    return (ctx->server_major == 3 && (minor == 4 || minor == 6 || minor == 14 || minor == 16)) || offered(ctx, rfbUltra);
+}
+
+/* The server acknowledged QEMU extended key events. */
+EXPORT bool freevnc_get_qemu_extended_key_event_supported(vnc_context* ctx)
+{
+    return ctx->client && SupportsClient2Server(ctx->client, rfbQemuEvent);
+}
+
+EXPORT bool freevnc_get_qemu(vnc_context* ctx) { return freevnc_get_qemu_extended_key_event_supported(ctx); }
+
+EXPORT int freevnc_send_qemu_extended_key_event(vnc_context* ctx, uint16_t down, uint32_t keysym, uint32_t keycode)
+{
+    if (!input_client(ctx) || !ctx->qemu_extended_key_event || !freevnc_get_qemu_extended_key_event_supported(ctx))
+        return 0;
+    return SendExtendedKeyEvent(ctx->client, keysym, keycode, down != 0) ? 1 : 0;
+}
 
 /* Key codes (winpr) */
 

@@ -8,7 +8,8 @@ namespace Daldevel.Vnc.Native.Tests;
 
 /// <summary>
 /// TigerVNC's Xvnc on 127.0.0.1 and a free port, offering VncAuth and None, with the classic
-/// cursor (-retro; its default one is blank) and the X tools on its display. Stopped on Dispose.
+/// cursor (-retro; its default one is blank), taking the key codes of QEMU key events as they come
+/// (-RawKeyboard; else it maps their keysyms), and the X tools on its display. Stopped on Dispose.
 /// </summary>
 public sealed class XvncServer : IDisposable
 {
@@ -29,7 +30,7 @@ public sealed class XvncServer : IDisposable
             vncpasswd.StandardOutput.BaseStream.CopyTo(file);
         }
         Port = FreePort();
-        process = Process.Start(new ProcessStartInfo("Xvnc", $"-retro -displayfd 1 -rfbport {Port} -localhost -geometry {Width}x{Height} -depth 24 -SecurityTypes VncAuth,None -PasswordFile {passwordFile}")
+        process = Process.Start(new ProcessStartInfo("Xvnc", $"-retro -RawKeyboard -displayfd 1 -rfbport {Port} -localhost -geometry {Width}x{Height} -depth 24 -SecurityTypes VncAuth,None -PasswordFile {passwordFile}")
         {
             RedirectStandardOutput = true,
             RedirectStandardError = true,
