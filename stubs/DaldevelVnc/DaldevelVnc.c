@@ -5,6 +5,7 @@
  * marked "plain stand-in" keep what they are given and answer as a library built without that
  * extension would; they write nothing on the wire.
  */
+#include <arpa/inet.h>
 #include <errno.h>
 #include <fcntl.h>
 #include <netdb.h>
@@ -303,29 +304,31 @@ static bool probe(vnc_context* ctx)
 {
     char version[13] = { 0 };
     uint32_t type;
-    int sock = open_transport(ctx);
-    bool read = sock >= 0 && read_all(sock, version, 12) &&
-                sscanf(version, "RFB %d.%d", &ctx->server_major, &ctx->server_minor) == 2;
+    int sock;
+    bool answered;
+    ctx->server_major = ctx->server_minor = 0;
     ctx->security_type_count = 0;
-    if (read && ctx->server_minor < 7)
+    sock = open_transport(ctx);
+    answered = sock >= 0 && read_all(sock, version, 12) && sscanf(version, "RFB %d.%d", &ctx->server_major, &ctx->server_minor) == 2;
+    if (answered && ctx->server_minor < 7)
     {
-        read = write_all(sock, "RFB 003.003\n", 12) && read_all(sock, &type, 4);
+        answered = write_all(sock, "RFB 003.003\n", 12) && read_all(sock, &type, 4);
         type = ntohl(type);
-        if (read && type != 0)
+        if (answered && type != 0)
         {
             ctx->security_types[0] = (uint8_t)type;
             ctx->security_type_count = 1;
         }
     }
-    else if (read)
+    else if (answered)
     {
-        read = write_all(sock, "RFB 003.008\n", 12) && read_all(sock, &ctx->security_type_count, 1) &&
+        answered = write_all(sock, "RFB 003.008\n", 12) && read_all(sock, &ctx->security_type_count, 1) &&
                read_all(sock, ctx->security_types, ctx->security_type_count);
     }
     if (sock >= 0)
         close(sock);
     ctx->sock = -1;
-    return read;
+    return answered;
 }
 
 static char* get_password(rfbClient* client)
