@@ -76,7 +76,7 @@ public class InputTests : IClassFixture<XvncServer>
         return Encoding.Latin1.GetString(bytes);
     }
 
-    private bool KeyDown(int keycode) => server.Run("xinput", "query-state \"TigerVNC keyboard\"").Contains($"key[{keycode}]=down");
+    private bool KeyDown(int keycode) => server.KeyState().Contains($"key[{keycode}]=down");
 
     private bool PointerAt(int x, int y) => server.Run("xdotool", "getmouselocation").StartsWith($"x:{x} y:{y} ");
 }

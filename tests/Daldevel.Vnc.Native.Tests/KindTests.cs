@@ -27,10 +27,10 @@ public class KindTests : IClassFixture<XvncServer>
         // The server takes the key from the code, not from the keysym (b).
         Assert.Equal(1, NativeVnc.SendQemuExtendedKeyEvent(context, 1, XK_b, a));
         NativeVnc.SendKeyboardInput(context, rightControl, 0, true);
-        Assert.True(Session.RunUntil(context, () => KeysDown() is var keys && keys.Contains("key[38]=down") && keys.Contains("key[105]=down") && !keys.Contains("key[56]=down")));
+        Assert.True(Session.RunUntil(context, () => server.KeyState() is var keys && keys.Contains("key[38]=down") && keys.Contains("key[105]=down") && !keys.Contains("key[56]=down")));
         NativeVnc.SendQemuExtendedKeyEvent(context, 0, XK_b, a);
         NativeVnc.SendKeyboardInput(context, rightControl, 0, false);
-        Assert.True(Session.RunUntil(context, () => !KeysDown().Contains("=down")));
+        Assert.True(Session.RunUntil(context, () => !server.KeyState().Contains("=down")));
         NativeVnc.Disconnect(context);
     }
 
@@ -69,6 +69,4 @@ public class KindTests : IClassFixture<XvncServer>
         listener.Stop();
         return (NativeVnc.IsAppleRemoteDesktop(context), NativeVnc.IsUltra(context));
     }
-
-    private string KeysDown() => server.Run("xinput", "query-state \"TigerVNC keyboard\"");
 }

@@ -72,6 +72,11 @@ public sealed class XvncServer : IDisposable
         return output;
     }
 
+    /// <summary>
+    /// The state of every key of Xvnc's keyboard, as xinput prints it: key[38]=down and so on.
+    /// </summary>
+    public string KeyState() => Run("xinput", "query-state \"TigerVNC keyboard\"");
+
     public void Dispose()
     {
         process.Kill();
