@@ -425,8 +425,6 @@ static void apply_settings(vnc_context* ctx, rfbClient* client)
     client->appData.enableJPEG = ctx->quality >= 1 && ctx->quality <= 9;
     client->appData.qualityLevel = client->appData.enableJPEG ? (int)ctx->quality : -1;
     client->appData.useRemoteCursor = ctx->on_cursor != NULL;
-    client->GotXCutText = got_cut_text;
-    client->GotCursorShape = got_cursor_shape;
 }
 
 EXPORT int freevnc_connect(vnc_context* ctx)
@@ -450,6 +448,8 @@ EXPORT int freevnc_connect(vnc_context* ctx)
     client->GetCredential = get_credential;
     client->MallocFrameBuffer = malloc_frame_buffer;
     client->GotFrameBufferUpdate = got_frame_buffer_update;
+    client->GotXCutText = got_cut_text;
+    client->GotCursorShape = got_cursor_shape;
     client->canHandleNewFBSize = TRUE;
     apply_settings(ctx, client);
     if ((client->sock = open_transport(ctx)) < 0)
