@@ -439,6 +439,8 @@ EXPORT int freevnc_connect(vnc_context* ctx)
         return fail(ctx, VNC_ERROR_NOT_REACHED);
     if (type == 0 && ctx->on_authenticate && (type = ctx->on_authenticate(ctx)) == 0)
         return fail(ctx, VNC_ERROR_AUTHENTICATION);
+    if (type >= rfbVeNCryptPlain) /* a VeNCrypt subtype: libvncclient negotiates it under VeNCrypt */
+        type = rfbVeNCrypt;
 
     client = rfbGetClient(8, 3, 4);
     rfbClientSetClientData(client, &context_tag, ctx);

@@ -40,6 +40,13 @@ public class SessionTests : IClassFixture<XvncServer>
         Assert.Equal(1, NativeVnc.Disconnect(context));
         Assert.Equal(0u, NativeVnc.GetServerWidth(context));
         GC.KeepAlive(onRegion);
+
+        // A VeNCrypt subtype, forced, goes through VeNCrypt (19) on a server offering it.
+        using var tlsServer = new XvncServer("TLSVnc");
+        var tls = NativeVnc.CreateContext("127.0.0.1", tlsServer.Port, "", XvncServer.Password);
+        NativeVnc.SetAuthenticationType(tls, NativeVnc.AuthType.VEncryptTLSVNC);
+        Assert.Equal(1, NativeVnc.Connect(tls));
+        NativeVnc.Disconnect(tls);
     }
 
     [Fact]

@@ -7,9 +7,10 @@ using System.Net.Sockets;
 namespace Daldevel.Vnc.Native.Tests;
 
 /// <summary>
-/// TigerVNC's Xvnc on 127.0.0.1 and a free port, offering VncAuth and None, with the classic
-/// cursor (-retro; its default one is blank), taking the key codes of QEMU key events as they come
-/// (-RawKeyboard; else it maps their keysyms), and the X tools on its display. Stopped on Dispose.
+/// TigerVNC's Xvnc on 127.0.0.1 and a free port, offering VncAuth and None unless told other
+/// security types, with the classic cursor (-retro; its default one is blank), taking the key codes
+/// of QEMU key events as they come (-RawKeyboard; else it maps their keysyms), and the X tools on
+/// its display. Stopped on Dispose.
 /// </summary>
 public sealed class XvncServer : IDisposable
 {
@@ -21,6 +22,11 @@ public sealed class XvncServer : IDisposable
     private readonly Process process;
 
     public XvncServer()
+        : this("VncAuth,None")
+    {
+    }
+
+    internal XvncServer(string securityTypes)
     {
         using (var vncpasswd = Process.Start(new ProcessStartInfo("vncpasswd", "-f") { RedirectStandardInput = true, RedirectStandardOutput = true }))
         {
@@ -30,7 +36,7 @@ public sealed class XvncServer : IDisposable
             vncpasswd.StandardOutput.BaseStream.CopyTo(file);
         }
         Port = FreePort();
-        process = Process.Start(new ProcessStartInfo("Xvnc", $"-retro -RawKeyboard -displayfd 1 -rfbport {Port} -localhost -geometry {Width}x{Height} -depth 24 -SecurityTypes VncAuth,None -PasswordFile {passwordFile}")
+        process = Process.Start(new ProcessStartInfo("Xvnc", $"-retro -RawKeyboard -displayfd 1 -rfbport {Port} -localhost -geometry {Width}x{Height} -depth 24 -SecurityTypes {securityTypes} -PasswordFile {passwordFile}")
         {
             RedirectStandardOutput = true,
             RedirectStandardError = true,
