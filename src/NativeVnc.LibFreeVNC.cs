@@ -383,10 +383,7 @@ public static partial class NativeVnc
 
     public static void SetOnCursorChanged(IntPtr context, CursorChangedCallback fn) => Ffi.SetOnCursorChanged(context, fn);
 
-    /// <summary>
-    /// This delegate has no UnmanagedFunctionPointer attribute, so it uses the platform's default
-    /// calling convention rather than an explicit Cdecl.
-    /// </summary>
+    [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
     public delegate void CursorChangedCallback(IntPtr context, IntPtr buffer, IntPtr mask, int x, int y, int width, int height);
 
     public static void SetOnArdNewCursorImage(IntPtr context, ArdNewCursorCallback fn) => Ffi.SetOnArdNewCursorImage(context, fn);
