@@ -162,10 +162,10 @@ public static partial class NativeVnc
         Ffi.SendClipboard(context, cText, cText.Length);
     }
 
-    [Obsolete("Please use SendClipboard(IntPtr, string) instead")]
     /// <summary>
     /// You might have to set length + 1 to get "dos newlines" working
     /// </summary>
+    [Obsolete("Please use SendClipboard(IntPtr, string) instead")]
     public static void SendClipboard(IntPtr context, string text, int length)
     {
         using var cText = (CString)text;
@@ -260,11 +260,10 @@ public static partial class NativeVnc
     /// </summary>
     public static void SetOnServerClipboard(IntPtr context, ServerClipboardCallback fn) => Ffi.SetOnServerClipboard(context, fn);
 
-    // SetOnVncDisplayChange
-    [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
     /// <summary>
     /// This includes when the server is adjusting its resolution and the user or a specific TightVNC setting prompted libfreevnc to request extended_desktop_size. This callback can be created to have control over ExtendedDesktopSize size resolutions provided by the server.
     /// </summary>
+    [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
     public delegate void DisplayChangeCallback(IntPtr context, IntPtr updateRectPtr);
 
     /// <summary>
@@ -272,13 +271,12 @@ public static partial class NativeVnc
     /// </summary>
     public static void SetOnVncDisplayChange(IntPtr context, DisplayChangeCallback fn) => Ffi.SetOnVncDisplayChange(context, fn);
 
-    // SetOnVncDisplayChangeEx
-    [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
     /// <summary>
     /// This includes when the server is adjusting its resolution and the user or a specific TightVNC setting prompted libfreevnc to request extended_desktop_size. This callback can be created to have control over ExtendedDesktopSize size resolutions provided by the server.
     /// </summary>
     /// <param name="reason">Reason the resolution was adjusted or changed.</param>
     /// <param name="status">The Status code. Indicates the reason or context why the adjustment occurred.</param>
+    [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
     public delegate void DisplayChangeExCallback(IntPtr context, IntPtr updateRectPtr, uint reason, uint status);
 
     /// <summary>
