@@ -309,43 +309,33 @@ public static partial class NativeVnc
         [return: MarshalAs(UnmanagedType.U1)]
         public static extern bool SetLogOutputFile(int wlogLevel, IntPtr path, IntPtr name);
 
-        // SetOnAuthenticate
         [DllImport(LibName, EntryPoint = "freevnc_set_on_authenticate", CallingConvention = CallingConvention.Cdecl)]
         public static extern void SetOnAuthenticate(IntPtr context, VncAuthenticateCallback fn);
 
-        // SetOnDisplayInfo
         [DllImport(LibName, EntryPoint = "freevnc_set_on_display_info", CallingConvention = CallingConvention.Cdecl)]
         public static extern void SetOnDisplayInfo(IntPtr context, DisplayInfo2Callback fn);
 
-        // SetOnRegionUpdated
         [DllImport(LibName, EntryPoint = "freevnc_set_on_region_updated", CallingConvention = CallingConvention.Cdecl)]
         public static extern void SetOnRegionUpdated(IntPtr context, RegionUpdatedCallback fn);
 
-        // SetOnServerClipboard
         [DllImport(LibName, EntryPoint = "freevnc_set_on_server_clipboard", CallingConvention = CallingConvention.Cdecl)]
         public static extern void SetOnServerClipboard(IntPtr context, ServerClipboardCallback fn);
 
-        // SetOnVncDisplayChange
         [DllImport(LibName, EntryPoint = "freevnc_set_on_display_change", CallingConvention = CallingConvention.Cdecl)]
         public static extern void SetOnVncDisplayChange(IntPtr context, DisplayChangeCallback fn);
 
-        // SetOnVncDisplayChangeEx
         [DllImport(LibName, EntryPoint = "freevnc_set_on_display_change_ex", CallingConvention = CallingConvention.Cdecl)]
         public static extern void SetOnVncDisplayChangeEx(IntPtr context, DisplayChangeExCallback fn);
 
-        // SetOnServerCutText
         [DllImport(LibName, EntryPoint = "freevnc_set_on_server_cut_text", CallingConvention = CallingConvention.Cdecl)]
         public static extern void SetOnServerCutText(IntPtr context, ServerClipboardCallback fn);
 
-        // SetOnVerifyCertificate
         [DllImport(LibName, EntryPoint = "freevnc_set_on_verify_certificate", CallingConvention = CallingConvention.Cdecl)]
         public static extern void SetOnVerifyCertificate(IntPtr context, VerifyCertificateCallback fn);
 
-        // SetOnVerifyCertificateEx
         [DllImport(LibName, EntryPoint = "freevnc_set_on_verify_certificate_ex", CallingConvention = CallingConvention.Cdecl)]
         public static extern void SetOnVerifyCertificateEx(IntPtr context, VerifyCertificateCallbackEx fn);
 
-        // SetOnVerifyRsaKey
         [DllImport(LibName, EntryPoint = "freevnc_set_on_verify_rsa_key", CallingConvention = CallingConvention.Cdecl)]
         public static extern void SetOnVerifyRsaKey(IntPtr context, VerifyRsaKeyCallback fn);
 
@@ -389,7 +379,6 @@ public static partial class NativeVnc
         [return: MarshalAs(UnmanagedType.U1)]
         public static extern bool IsRemoteSizingSupported(IntPtr context);
 
-        // SetOnCursorChanged
         [DllImport(LibName, EntryPoint = "freevnc_set_on_cursor_image_changed", CallingConvention = CallingConvention.Cdecl)]
         public static extern void SetOnCursorChanged(IntPtr context, CursorChangedCallback fn);
 

@@ -501,7 +501,6 @@ public static partial class NativeVnc
     [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
     public delegate void DracClientListCallback(IntPtr context, IntPtr clients, uint nClients);
 
-    // PRECONNECTION BLOB
     public static void SetPreConnectionBlob(IntPtr context, string payload)
     {
         // The blob string is freed when this method returns, so the library must copy it.
@@ -509,7 +508,6 @@ public static partial class NativeVnc
         Ffi.SetPcb(context, cPayload);
     }
 
-    // ImageCopy
     internal static void ImageCopy(IntPtr pDst, uint dstFormat, int dstStep, int dstX, int dstY, int width, int height, IntPtr pSrc, uint srcFormat, int srcStep, int srcX, int srcY, IntPtr palette) =>
         Ffi.ImageCopy(pDst, dstFormat, dstStep, dstX, dstY, width, height, pSrc, srcFormat, srcStep, srcX, srcY, palette);
 
