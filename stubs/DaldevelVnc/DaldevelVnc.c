@@ -492,24 +492,24 @@ EXPORT int freevnc_cancel_connection(vnc_context* ctx)
     return sock >= 0 && shutdown(sock, SHUT_RDWR) == 0;
 }
 
-/* 0 ready, 0x102 timed out, 0xFFFFFFFF not connected or failed; a negative timeout waits for ever. */
+/* WAIT_OBJECT_0 ready, WAIT_TIMEOUT timed out, WAIT_FAILED not connected or failed; a negative timeout waits for ever. */
 static uint32_t wait_for_data(vnc_context* ctx, int timeout)
 {
     struct pollfd fd;
     int ready;
     if (!ctx->client)
-        return 0xFFFFFFFF;
+        return WAIT_FAILED;
     if (ctx->client->buffered > 0)
-        return 0;
+        return WAIT_OBJECT_0;
     fd.fd = ctx->client->sock;
     fd.events = POLLIN;
     ready = poll(&fd, 1, timeout);
     if (ctx->cancelled)
     {
         ctx->last_error = VNC_ERROR_CANCELLED;
-        return 0xFFFFFFFF;
+        return WAIT_FAILED;
     }
-    return ready > 0 ? 0 : ready == 0 ? 0x102 : 0xFFFFFFFF;
+    return ready > 0 ? WAIT_OBJECT_0 : ready == 0 ? WAIT_TIMEOUT : WAIT_FAILED;
 }
 
 EXPORT void freevnc_waitforsingleobject(vnc_context* ctx) { wait_for_data(ctx, -1); }
@@ -519,7 +519,7 @@ EXPORT int freevnc_check_event_handles(vnc_context* ctx)
 {
     if (!ctx->client)
         return 0;
-    while (wait_for_data(ctx, 0) == 0)
+    while (wait_for_data(ctx, 0) == WAIT_OBJECT_0)
     {
         if (!HandleRFBServerMessage(ctx->client))
             return fail(ctx, VNC_ERROR_CONNECTION_LOST);
